@@ -311,7 +311,7 @@ namespace DorleVo
                         // scattered-letter pattern, and then to definition and example text.
                         // DISTINCT keeps each headword once. The {n} placeholders are passed to
                         // SQLite as parameters, and the concatenation only adds fixed SQL.
-                        var resultlexical = await Context.Lexicalentry.FromSql(@"SELECT DISTINCT writtenForm
+                        var resultlexical = await Context.Lexicalentry.FromSqlRaw(@"SELECT DISTINCT writtenForm
                             FROM (SELECT writtenForm
                             FROM lexicalentry 
                             WHERE writtenForm = {0} GROUP By writtenForm UNION ALL SELECT writtenForm
@@ -990,7 +990,7 @@ namespace DorleVo
             {
                 Context = new WordContext();
                 List<string> resultlexical = await Context.Lexicalentry
-                    .FromSql("SELECT DISTINCT writtenForm FROM lexicalentry")
+                    .FromSqlRaw("SELECT DISTINCT writtenForm FROM lexicalentry")
                     .Select(lex => lex.writtenForm)
                     .ToListAsync();
                 Lexicalentries.AddRange(resultlexical);
