@@ -38,7 +38,7 @@ namespace DorleVo.Properties {
 
         [UserScopedSetting]
         [DebuggerNonUserCode]
-        [DefaultSettingValue("")]
+        [DefaultSettingValue("340;590;375;545;275;565;410;250;600;420;285;490;380;595;260;575;")]
         public string serial2 {
             get { return (string)this["serial2"]; }
             set { this["serial2"] = value; }

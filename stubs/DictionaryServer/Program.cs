@@ -1,0 +1,84 @@
+// Stand-in for the dictionary server, for running DorleVo on this machine. It is not the real
+// server: it answers the version request that VersionInfo posts and serves the database archive
+// that InitializeDatabase downloads, built at start from dictionary.sql. The address and login
+// are the ones the shipped file.dat holds.
+using System.IO.Compression;
+using System.Net;
+using System.Text.Json;
+using Microsoft.Data.Sqlite;
+
+const string Prefix = "http://localhost:8085/";
+const string Username = "dorlevo";
+const string Password = "vo-dict-2026";
+
+// Build the database from dictionary.sql; its user_version is the version this server offers.
+string dbFile = Path.Combine(Path.GetTempPath(), "DictionaryServer-" + Environment.ProcessId + ".sqlite");
+File.Delete(dbFile);
+string version;
+using (var connection = new SqliteConnection("Data Source=" + dbFile + ";Pooling=False"))
+{
+    connection.Open();
+    var command = connection.CreateCommand();
+    command.CommandText = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "dictionary.sql"));
+    command.ExecuteNonQuery();
+    command.CommandText = "PRAGMA user_version";
+    version = Convert.ToString(command.ExecuteScalar());
+}
+
+// The archive holds the one entry FileManager.UnzipAsync extracts.
+byte[] archive;
+using (var buffer = new MemoryStream())
+{
+    using (var zip = new ZipArchive(buffer, ZipArchiveMode.Create))
+    {
+        zip.CreateEntryFromFile(dbFile, "data.sqlite");
+    }
+    archive = buffer.ToArray();
+}
+File.Delete(dbFile);
+
+var listener = new HttpListener();
+listener.Prefixes.Add(Prefix);
+listener.Start();
+Console.WriteLine("Dictionary server on " + Prefix + ", database version " + version);
+
+while (true)
+{
+    var context = listener.GetContext();
+    var request = context.Request;
+    var response = context.Response;
+    byte[] body = Array.Empty<byte>();
+    try
+    {
+        if (request.HttpMethod == "POST" && request.Url.AbsolutePath == "/index.php/api/v1/version")
+        {
+            var login = JsonSerializer.Deserialize<Dictionary<string, string>>(request.InputStream);
+            if (login.GetValueOrDefault("username") == Username && login.GetValueOrDefault("password") == Password)
+            {
+                response.ContentType = "application/json";
+                body = JsonSerializer.SerializeToUtf8Bytes(new { Version = version, Url = Prefix + "database.zip" });
+            }
+            else
+            {
+                response.StatusCode = 401;
+            }
+        }
+        else if (request.HttpMethod == "GET" && request.Url.AbsolutePath == "/database.zip")
+        {
+            response.ContentType = "application/zip";
+            body = archive;
+        }
+        else
+        {
+            response.StatusCode = 404;
+        }
+    }
+    catch (JsonException)
+    {
+        response.StatusCode = 400;
+    }
+    Console.WriteLine(request.HttpMethod + " " + request.Url.AbsolutePath + " " + response.StatusCode);
+    response.ContentLength64 = body.Length;
+    response.OutputStream.Write(body);
+    response.Close();
+}
