@@ -1,7 +1,8 @@
 // Stand-in for the dictionary server, for running DorleVo on this machine. It is not the real
-// server: it answers the version request that VersionInfo posts and serves the database archive
-// that InitializeDatabase downloads, built at start from dictionary.sql. The address and login
-// are the ones the shipped file.dat holds.
+// server: it answers the version request that VersionInfo posts, serves the database archive
+// that InitializeDatabase downloads, built at start from dictionary.sql, and takes the reports
+// that the Dictionary page's form sends. The address and login are the ones the shipped file.dat
+// and DorleVo.exe.config hold.
 using System.IO.Compression;
 using System.Net;
 using System.Text.Json;
@@ -57,6 +58,21 @@ while (true)
             {
                 response.ContentType = "application/json";
                 body = JsonSerializer.SerializeToUtf8Bytes(new { Version = version, Url = Prefix + "database.zip" });
+            }
+            else
+            {
+                response.StatusCode = 401;
+            }
+        }
+        else if (request.HttpMethod == "POST" && request.Url.AbsolutePath == "/index.php/api/v1/feedback")
+        {
+            var report = JsonSerializer.Deserialize<Dictionary<string, string>>(request.InputStream);
+            if (report.GetValueOrDefault("username") == Username && report.GetValueOrDefault("password") == Password)
+            {
+                Console.WriteLine("Report received: name " + report.GetValueOrDefault("name") + ", email " + report.GetValueOrDefault("email")
+                    + ", word " + report.GetValueOrDefault("word") + ", comment " + report.GetValueOrDefault("comment"));
+                response.ContentType = "application/json";
+                body = JsonSerializer.SerializeToUtf8Bytes(new { Received = true });
             }
             else
             {

@@ -3,9 +3,9 @@ using System;
 namespace DorleVo.Helper {
     static class FeedbackInfo {
         /// <summary>
-        /// Fixed endpoint, exposed read-only.
+        /// Endpoint from the feedbackUri setting, exposed read-only.
         /// </summary>
-        private static Uri requestUri = new Uri("https://dict.example/index.php/api/v1/feedback");
+        private static Uri requestUri = new Uri(Properties.Settings.Default.feedbackUri);
 
         public static Uri REQUESTURI {
             get { return requestUri; }

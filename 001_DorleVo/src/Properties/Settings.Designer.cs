@@ -59,5 +59,12 @@ namespace DorleVo.Properties {
             get { return (string)this["email"]; }
             set { this["email"] = value; }
         }
+
+        [ApplicationScopedSetting]
+        [DebuggerNonUserCode]
+        [DefaultSettingValue("https://dict.example/index.php/api/v1/feedback")]
+        public string feedbackUri {
+            get { return (string)this["feedbackUri"]; }
+        }
     }
 }
