@@ -51,32 +51,26 @@ while (true)
     byte[] body = Array.Empty<byte>();
     try
     {
-        if (request.HttpMethod == "POST" && request.Url.AbsolutePath == "/index.php/api/v1/version")
+        string path = request.Url.AbsolutePath;
+        if (request.HttpMethod == "POST" && (path == "/index.php/api/v1/version" || path == "/index.php/api/v1/feedback"))
         {
-            var login = JsonSerializer.Deserialize<Dictionary<string, string>>(request.InputStream);
-            if (login.GetValueOrDefault("username") == Username && login.GetValueOrDefault("password") == Password)
+            // Both requests carry the login beside their own fields.
+            var fields = JsonSerializer.Deserialize<Dictionary<string, string>>(request.InputStream);
+            if (fields.GetValueOrDefault("username") != Username || fields.GetValueOrDefault("password") != Password)
+            {
+                response.StatusCode = 401;
+            }
+            else if (path == "/index.php/api/v1/version")
             {
                 response.ContentType = "application/json";
                 body = JsonSerializer.SerializeToUtf8Bytes(new { Version = version, Url = Prefix + "database.zip" });
             }
             else
             {
-                response.StatusCode = 401;
-            }
-        }
-        else if (request.HttpMethod == "POST" && request.Url.AbsolutePath == "/index.php/api/v1/feedback")
-        {
-            var report = JsonSerializer.Deserialize<Dictionary<string, string>>(request.InputStream);
-            if (report.GetValueOrDefault("username") == Username && report.GetValueOrDefault("password") == Password)
-            {
-                Console.WriteLine("Report received: name " + report.GetValueOrDefault("name") + ", email " + report.GetValueOrDefault("email")
-                    + ", word " + report.GetValueOrDefault("word") + ", comment " + report.GetValueOrDefault("comment"));
+                Console.WriteLine("Report received: name " + fields.GetValueOrDefault("name") + ", email " + fields.GetValueOrDefault("email")
+                    + ", word " + fields.GetValueOrDefault("word") + ", comment " + fields.GetValueOrDefault("comment"));
                 response.ContentType = "application/json";
                 body = JsonSerializer.SerializeToUtf8Bytes(new { Received = true });
-            }
-            else
-            {
-                response.StatusCode = 401;
             }
         }
         else if (request.HttpMethod == "GET" && request.Url.AbsolutePath == "/database.zip")
