@@ -97,6 +97,8 @@ namespace DorleVo
             await Task.Run(async () => {
                 Context = new WordContext();
                 var lexicalentries = await Context.Lexicalentry.ToListAsync();
+                // Loaded comes again when the page re-enters the visual tree; the list is refilled.
+                Lexicalentries.Clear();
                 string currentWord = "";
                 foreach (var lexi in lexicalentries)
                 {
@@ -177,8 +179,8 @@ namespace DorleVo
                 cWords.Width = new GridLength(310, GridUnitType.Pixel);
                 cMenu.Width = new GridLength(260, GridUnitType.Pixel);
             }
-            // OldWord_CollectionChanged derives the back button state only from the current count,
-            // so attaching it more than once gives the same result.
+            // Detached first, so the handler is attached once however often the size changes.
+            this.oldWord.CollectionChanged -= OldWord_CollectionChanged;
             this.oldWord.CollectionChanged += OldWord_CollectionChanged;
         }
 
@@ -308,7 +310,7 @@ namespace DorleVo
                 do
                 {
                     System.Threading.Thread.Sleep(100);
-                    timer -= 100;
+                    System.Threading.Interlocked.Add(ref timer, -100);
                 } while (timer > 0);
             });
             this.search(0, 20);
@@ -647,8 +649,8 @@ namespace DorleVo
             txtdefinition.Document.Blocks.Add(paragraph);
             #endregion
             #region Added Pronunciation
-            // Pronunciation is taken from the first row only.
-            if (lexicalentries.FirstOrDefault().pronunciation.Length > 0)
+            // Pronunciation is taken from the first row only; an unknown word has none.
+            if (lexicalentries.FirstOrDefault()?.pronunciation.Length > 0)
             {
                 Paragraph paragraph2 = new Paragraph();
                 paragraph2.Margin = new Thickness(0);
@@ -1283,14 +1285,15 @@ namespace DorleVo
             // All inputs are disabled before validation. They are re-enabled only when a check
             // fails; on success they stay disabled until send finishes. Checks stop at the first
             // failure: name not empty, email at least 10 characters, subject not empty,
-            // description at least 10 characters.
+            // description at least 10 characters. A box showing its placeholder hint counts as
+            // empty.
             pgrSend.Visibility = Visibility.Visible;
             errorValidateLable.Visibility = Visibility.Hidden;
             btsend.IsEnabled = btCancel.IsEnabled = txtUsername.IsEnabled = txtEmail.IsEnabled = txtComment.IsEnabled = txtWord.IsEnabled = false;
-            if (txtUsername.Text.Length == 0) {
+            if (txtUsername.Text.Length == 0 || (String)txtUsername.Tag == "Placeholder") {
                 errorValidateLable.Text = "សូមបំពេញឈ្មោះរបស់លោកអ្នក";
             }
-            else if (txtEmail.Text.Length < 10)
+            else if (txtEmail.Text.Length < 10 || (String)txtEmail.Tag == "Placeholder")
             {
                 errorValidateLable.Text = "សូមបំពេញសារអេឡិចត្រូនិចរបស់លោកអ្នក ឲ្យបានត្រឹមត្រូវ";
             }
@@ -1298,7 +1301,7 @@ namespace DorleVo
             {
                 errorValidateLable.Text = "សូមបំពេញនូវប្រធានបទរបស់លោកអ្នក";
             }
-            else if (txtComment.Text.Length < 10)
+            else if (txtComment.Text.Length < 10 || (String)txtComment.Tag == "Placeholder")
             {
                 errorValidateLable.Text = "សូម\u200Bសរសេរ\u200Bពណ៌នា\u200Bអោយ\u200Bបាន\u200Bក្បោះ\u200Bក្បាយ\u200Bជាង\u200Bនេះ";
             }
@@ -1372,10 +1375,12 @@ namespace DorleVo
 
                 }
                 try {
-                    HttpWebResponse httpResponse = (HttpWebResponse)request.GetResponse();
-                    if (httpResponse.StatusCode == HttpStatusCode.OK && httpResponse.ContentType.Contains("json"))
+                    using (HttpWebResponse httpResponse = (HttpWebResponse)request.GetResponse())
                     {
-                        isSending = false;
+                        if (httpResponse.StatusCode == HttpStatusCode.OK && httpResponse.ContentType.Contains("json"))
+                        {
+                            isSending = false;
+                        }
                     }
                 }
                 catch(Exception)
@@ -1394,8 +1399,9 @@ namespace DorleVo
                 btFeedbackRefresh.Visibility = Visibility.Hidden;
                 this.txtComment.Text = "";
                 // In contact mode the subject is cleared along with the comment; in report mode it
-                // keeps the shown word.
-                if (txtWord.IsEnabled == true)
+                // keeps the shown word. btsend_Click disabled txtWord in both, so the mode is read
+                // from wordLable.
+                if (this.wordLable.Text != "ពាក្យ")
                 {
                     this.txtWord.Text = "";
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using System.Collections.ObjectModel;
@@ -42,6 +43,10 @@ namespace DorleVo
 
         #region Properties
         private WordContext Context;
+        /// <summary>
+        /// Context is not thread-safe: search and show_definition take this before using it.
+        /// </summary>
+        private readonly SemaphoreSlim contextLock = new SemaphoreSlim(1);
         /// <summary>
         /// Several places replace this collection with a new one, so each replacement must also be
         /// assigned to listWord.ItemsSource.
@@ -111,7 +116,8 @@ namespace DorleVo
                 cMenu.Width = new GridLength(260, GridUnitType.Pixel);
             }
             
-            //Handle when oldWord be change
+            //Handle when oldWord be change, attached once however often the size changes
+            oldWord.CollectionChanged -= OldWord_CollectionChanged;
             oldWord.CollectionChanged += OldWord_CollectionChanged;
         }
 
@@ -262,7 +268,7 @@ namespace DorleVo
                 do
                 {
                     Task.Delay(100).Wait();
-                    timer = timer - 100;
+                    Interlocked.Add(ref timer, -100);
                 }
                 while (timer > 0);
             });
@@ -297,6 +303,7 @@ namespace DorleVo
             if (search.Length > 0) {
                 await Task.Run(async () =>
                 {
+                    await contextLock.WaitAsync();
                     try
                     {
                         // Builds a pattern with the typed characters in order and anything between
@@ -344,6 +351,16 @@ namespace DorleVo
                     }
                     catch (Exception)
                     {
+                        // A failed query leaves no list that seems to match the text.
+                        Dispatcher.Invoke(() =>
+                        {
+                            if (search == txtSearch.Text && listMenu.SelectedIndex == 0)
+                                wordsItemsSourse.Clear();
+                        });
+                    }
+                    finally
+                    {
+                        contextLock.Release();
                     }
                 });
             }
@@ -425,6 +442,7 @@ namespace DorleVo
             // Dispatcher.Invoke, because WPF elements belong to the UI thread.
             await Task.Run(async () =>
             {
+                await contextLock.WaitAsync();
                 try
                 {
                     //Find Definition from the database
@@ -470,7 +488,7 @@ namespace DorleVo
                         txtdefinition.Document.Blocks.Add(paragraph);
 
                         //Show pronunciation
-                        if (definition.FirstOrDefault().lexical.pronunciation.Length > 0)
+                        if (definition.FirstOrDefault()?.lexical.pronunciation.Length > 0)
                         {
                             Paragraph paragraph3 = new Paragraph();
                             paragraph3.Margin = new Thickness(0);
@@ -499,11 +517,13 @@ namespace DorleVo
                                 txtdefinition.Document.Blocks.Add(paragraph0);
                             }
                             // Add Senses of each Part of speech
-                            foreach (var sen in definition.Where(def => def.lexical.id == lexical.id).Select(def => def.sense))
+                            // The rows repeat each sense and synset once per statement, so each is
+                            // taken once.
+                            foreach (var sen in definition.Where(def => def.lexical.id == lexical.id).GroupBy(def => def.sense.id).Select(grp => grp.First()).Select(def => def.sense))
                             {
                                 //Add definition of each sense
                                 foreach (var syn in definition.Where(def => def.synset.id == sen.synsetid
-                                                                    && def.lexical.id == lexical.id).Select(def => def.synset))
+                                                                    && def.lexical.id == lexical.id).GroupBy(def => def.synset.id).Select(grp => grp.First()).Select(def => def.synset))
                                 {
                                     //Show defintion
                                     Paragraph paragraph1 = new Paragraph();
@@ -685,6 +705,10 @@ namespace DorleVo
                 }
                 catch (Exception)
                 {
+                }
+                finally
+                {
+                    contextLock.Release();
                 }
             });
         }
@@ -993,6 +1017,8 @@ namespace DorleVo
                     .FromSqlRaw("SELECT DISTINCT writtenForm FROM lexicalentry")
                     .Select(lex => lex.writtenForm)
                     .ToListAsync();
+                // Loaded comes again when the page re-enters the visual tree; the list is refilled.
+                Lexicalentries.Clear();
                 Lexicalentries.AddRange(resultlexical);
             });
 
@@ -1325,7 +1351,8 @@ namespace DorleVo
         /// <summary>
         /// Inputs are disabled during validation and enabled again when it fails. Only the first
         /// failed rule is shown: name empty, email shorter than 10 characters, subject or word
-        /// empty, comment shorter than 10 characters.
+        /// empty, comment shorter than 10 characters. A box showing its placeholder hint counts
+        /// as empty.
         /// </summary>
         private void btsend_Click(object sender, RoutedEventArgs e)
         {
@@ -1342,12 +1369,12 @@ namespace DorleVo
             btsend.IsEnabled = false;
             //Validate form for invalid data
             bool isValidated = true;
-            if (txtUsername.Text.Length == 0)
+            if (txtUsername.Text.Length == 0 || (string)txtUsername.Tag == "Placeholder")
             {
                 errorValidateLable.Text = "សូមបំពេញឈ្មោះរបស់លោកអ្នក";
                 isValidated = false;
             }
-            else if (txtEmail.Text.Length < 10)
+            else if (txtEmail.Text.Length < 10 || (string)txtEmail.Tag == "Placeholder")
             {
                 errorValidateLable.Text = "សូមបំពេញសារអេឡិចត្រូនិចរបស់លោកអ្នក ឲ្យបានត្រឹមត្រូវ";
                 isValidated = false;
@@ -1357,7 +1384,7 @@ namespace DorleVo
                 errorValidateLable.Text = "សូមបំពេញនូវប្រធានបទរបស់លោកអ្នក";
                 isValidated = false;
             }
-            else if (txtComment.Text.Length < 10)
+            else if (txtComment.Text.Length < 10 || (string)txtComment.Tag == "Placeholder")
             {
                 isValidated = false;
                 errorValidateLable.Text = "សូម​សរសេរ​ពណ៌នា​អោយ​បាន​ក្បោះ​ក្បាយ​ជាង​នេះ";
@@ -1439,10 +1466,12 @@ namespace DorleVo
 
                 try
                 {
-                    var httpResponse = (HttpWebResponse)webRequest.GetResponse();
-                    if (httpResponse.StatusCode == HttpStatusCode.OK && httpResponse.ContentType.Contains("json"))
+                    using (var httpResponse = (HttpWebResponse)webRequest.GetResponse())
                     {
-                        isSending = false;
+                        if (httpResponse.StatusCode == HttpStatusCode.OK && httpResponse.ContentType.Contains("json"))
+                        {
+                            isSending = false;
+                        }
                     }
                 }
                 catch (Exception)
@@ -1457,13 +1486,14 @@ namespace DorleVo
             feedbackMsgBlock.Visibility = Visibility.Visible;
             pgrRefresh.Visibility = Visibility.Collapsed;
             // On success the comment is cleared. txtWord is cleared only in contact mode, because
-            // report mode keeps the reported word locked.
+            // report mode keeps the reported word locked; btsend_Click disabled it in both, so the
+            // mode is read from wordLable.
             if (!isSending)
             {
                 feedbackMsg.Text = "សូមអរគុណចំពោះការផ្ដល់មតិ";
                 btFeedbackRefresh.Visibility = Visibility.Collapsed;
                 txtComment.Text = "";
-                if (txtWord.IsEnabled)
+                if (wordLable.Text != "ពាក្យ")
                 {
                     txtWord.Text = "";
                 }

@@ -90,8 +90,10 @@ namespace DorleVo
             HttpStatusCode status;
             try
             {
-                HttpWebResponse httpResponse = (HttpWebResponse)http.GetResponse();
-                status = httpResponse.StatusCode;
+                using (HttpWebResponse httpResponse = (HttpWebResponse)http.GetResponse())
+                {
+                    status = httpResponse.StatusCode;
+                }
             }
             catch (WebException)
             {

@@ -88,6 +88,8 @@ namespace DorleVo
                     }
                     catch (Exception e)
                     {
+                        txtStatus.Text = "មានបញ្ហាកើតឡើងខណៈពេលទាញយកទិន្នន័យ";
+                        selectOption.Visibility = Visibility.Visible;
                     }
                 }
                 try

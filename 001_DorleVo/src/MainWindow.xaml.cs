@@ -45,8 +45,10 @@ namespace DorleVo {
             }
             else {
                 bool unsuccess = await FileManager.UnzipAsync(Helper.DatabaseInfo.PATH + Helper.DatabaseInfo.FILEZIP, Path.GetTempPath());
-                // A false result starts a new instance of the application and shuts this one down.
+                // A false result deletes the unusable archive, starts a new instance of the
+                // application, which then downloads it again, and shuts this one down.
                 if (!unsuccess) {
+                    File.Delete(Helper.DatabaseInfo.PATH + Helper.DatabaseInfo.FILEZIP);
                     Process.Start(Application.ResourceAssembly.Location);
                     Application.Current.Shutdown();
                 }

@@ -80,10 +80,10 @@ namespace DorleVo {
             save();
         }
 
-        private async void save() {
+        private void save() {
             try {
                 using (StreamWriter outputFile = new StreamWriter(Helper.DatabaseInfo.PATH + fileName)) {
-                    await outputFile.WriteAsync(listToString(stringList));
+                    outputFile.Write(listToString(stringList));
                 }
             }
             catch (Exception) { }
@@ -103,7 +103,7 @@ namespace DorleVo {
 
                 count++;
                 if (count >= limit) {
-                    itemList.RemoveRange(itemList.IndexOf(item) + 1, itemList.Count - limit);
+                    itemList.RemoveRange(count, itemList.Count - limit);
                     break;
                 }
             }

@@ -67,6 +67,8 @@ namespace DorleVo {
 
                 json = JsonConvert.SerializeObject(setting);
 
+                // A file.dat that could not be read leaves no address, and vf its defaults.
+                if (DatabaseInfo.VERSIONREQUESTURI == null) return;
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(DatabaseInfo.VERSIONREQUESTURI);
                 request.Timeout = 4000; //in ms
                 request.ContentType = "application/json";

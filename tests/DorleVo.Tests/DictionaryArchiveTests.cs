@@ -55,24 +55,24 @@ namespace DorleVo.Tests
             string zip = MakeDownloadedZip();
             string stored = Path.Combine(folder, DatabaseInfo.FILEZIP);
 
-            // The key is the clock's seconds as text and must be 16 characters long; when they
-            // print with fewer digits (about one time in ten) EncryptFileAsync returns false, and
-            // InitializeDatabase offers to try again. So does this test, a few times at most.
-            bool encrypted = false;
-            for (int i = 0; i < 5 && !encrypted; i++)
+            // The key is the clock's seconds as text and must be 16 characters long at any time.
+            for (int i = 0; i < 30; i++)
             {
-                encrypted = await FileManager.EncryptFileAsync(zip, stored);
+                Assert.True(await FileManager.EncryptFileAsync(zip, stored));
+                Assert.Equal(16, FileManager.getKey(Settings.Default.serial1).Length);
             }
-            Assert.True(encrypted);
-            Assert.Equal(16, FileManager.getKey(Settings.Default.serial1).Length);
 
-            Assert.True(await FileManager.UnzipAsync(stored, Path.GetTempPath()));
-
-            Assert.StartsWith(DatabaseInfo.PREFILENAME, DatabaseInfo.FILENAME);
-            Assert.True(File.Exists(Path.Combine(Path.GetTempPath(), DatabaseInfo.FILENAME)));
-            using (var context = new WordContext())
+            // The second unpack, as after a retry, finds the database entry again.
+            for (int i = 0; i < 2; i++)
             {
-                Assert.Equal("ទឹក", context.Lexicalentry.Single().writtenForm);
+                Assert.True(await FileManager.UnzipAsync(stored, Path.GetTempPath()));
+
+                Assert.StartsWith(DatabaseInfo.PREFILENAME, DatabaseInfo.FILENAME);
+                Assert.True(File.Exists(Path.Combine(Path.GetTempPath(), DatabaseInfo.FILENAME)));
+                using (var context = new WordContext())
+                {
+                    Assert.Equal("ទឹក", context.Lexicalentry.Single().writtenForm);
+                }
             }
             File.Delete(Path.Combine(Path.GetTempPath(), DatabaseInfo.FILENAME));
         }

@@ -38,6 +38,20 @@ namespace DorleVo.Tests
         }
 
         [Fact]
+        public async Task AFileDatThatDoesNotDecryptGivesTheDefaults()
+        {
+            // A key that file.dat was not encrypted with.
+            Settings.Default.serial2 = "325;325;325;325;325;325;325;325;325;325;325;325;325;325;325;325;";
+
+            VersionInfo versionInfo = await VersionInfo.GetVersionInfo();
+            Settings.Default.Reset();
+
+            Assert.Null(DatabaseInfo.VERSIONREQUESTURI);
+            Assert.Equal("0", versionInfo.Version);
+            Assert.Equal("http://localhost/", versionInfo.Url);
+        }
+
+        [Fact]
         public async Task PostsTheLoginAndReturnsTheServersVersionAndUrl()
         {
             using (var listener = new HttpListener())

@@ -11,7 +11,12 @@ namespace DorleVo.Helper {
         public static Uri VERSIONREQUESTURI { get; set; } = null;
         public static Uri DatabaseSource { get; set; }
 
-        public static string FILENAME = "data.sqlite";
+        /// <summary>
+        /// The database entry in the archive. FILENAME starts with it and then holds the name of
+        /// the file that the last unzip extracted.
+        /// </summary>
+        public const string ENTRYNAME = "data.sqlite";
+        public static string FILENAME = ENTRYNAME;
         public static string FILEZIP = "setting.db";
 
         public static string PREFILENAME = "CKDDDT_";

@@ -55,11 +55,11 @@ namespace DorleVo.Helper
                     {
                         foreach (ZipArchiveEntry entry in archive.Entries)
                         {
-                            // An entry that fails is skipped. The method still returns true even
-                            // if no entry matched.
+                            // An entry that fails to extract makes the method return false. It
+                            // still returns true if no entry matched.
                             try
                             {
-                                if (entry.FullName == DatabaseInfo.FILENAME)
+                                if (entry.FullName == DatabaseInfo.ENTRYNAME)
                                 {
                                     // The name uses the milliseconds since year 1 with the decimal
                                     // point removed, so each extraction gets a new file name.
@@ -74,6 +74,7 @@ namespace DorleVo.Helper
                             }
                             catch (Exception)
                             {
+                                returnvalue = false;
                             }
                         }
                     }
@@ -130,11 +131,11 @@ namespace DorleVo.Helper
                 {
                     using (var rijndaelManaged = new RijndaelManaged())
                     {
-                        string skey = DateTime.Now.Subtract(new DateTime(1, 1, 1)).TotalSeconds.ToString();
+                        string skey = DateTime.Now.Subtract(new DateTime(1, 1, 1)).TotalSeconds.ToString("F4");
                         var key = System.Text.Encoding.UTF8.GetBytes(skey);
                         // The same UTF-8 text serves as key and IV. CreateEncryptor takes only a
-                        // 16, 24 or 32 byte key and a 16 byte IV, so if the string's length
-                        // differs it throws and this method returns false.
+                        // 16, 24 or 32 byte key and a 16 byte IV; the eleven whole digits, the
+                        // point and four fixed decimals always give 16.
                         var IV = System.Text.Encoding.UTF8.GetBytes(skey);
                         using (var fsOutput = new FileStream(outputFile, FileMode.Create))
                         using (var encryptor = rijndaelManaged.CreateEncryptor(key, IV))
