@@ -55,8 +55,8 @@ namespace DorleVo
         private bool isSelectOptionHover;
         private bool isShowingSelectOption;
         /// <summary>
-        /// Milliseconds left in the search debounce window. The UI thread writes it and run2's
-        /// worker loop decrements it; at or below 0 no countdown is active.
+        /// Milliseconds left in the search debounce window. The UI thread writes it and
+        /// delayBeforeRest's worker loop decrements it; at or below 0 no countdown is active.
         /// </summary>
         int timer;
         /// <summary>
@@ -304,7 +304,7 @@ namespace DorleVo
         /// so this finishes only about 500 ms after the last one. The search after the await runs
         /// on the UI thread again.
         /// </summary>
-        private async void run2()
+        private async void delayBeforeRest()
         {
             await Task.Run(() => {
                 do
@@ -318,11 +318,11 @@ namespace DorleVo
         }
         
         /// <summary>
-        /// Hides the scroll bar while only the first page is shown; run2 restores it after the rest
-        /// is appended. Waits until run2's countdown has dropped to 400 ms or less, about 100 ms
-        /// without a new reset.
+        /// Hides the scroll bar while only the first page is shown; delayBeforeRest restores it
+        /// after the rest is appended. Waits until delayBeforeRest's countdown has dropped to 400
+        /// ms or less, about 100 ms without a new reset.
         /// </summary>
-        private async void run1()
+        private async void delayBeforeFirstPage()
         {
             listWord.SetValue(ScrollViewer.VerticalScrollBarVisibilityProperty, ScrollBarVisibility.Hidden);
             await Task.Run(() => {
@@ -335,23 +335,23 @@ namespace DorleVo
         }
 
         /// <summary>
-        /// Search debounce. Each keystroke resets timer to 500 ms. A new run2 starts only when no
-        /// countdown is active (timer &lt;= 0); otherwise the reset just extends the running one.
-        /// run1 starts only once the countdown has already passed 400 ms, so a burst of typing
-        /// starts a single first-page search. Example: one key at 0 ms shows the first 20 matches
-        /// at about 100 ms and appends the rest at about 500 ms; further keys inside that window
-        /// push the full set back to about 500 ms after the last one.
+        /// Search debounce. Each keystroke resets timer to 500 ms. A new delayBeforeRest starts
+        /// only when no countdown is active (timer &lt;= 0); otherwise the reset just extends the
+        /// running one. delayBeforeFirstPage starts only once the countdown has already passed
+        /// 400 ms, so a burst of typing starts a single first-page search. Example: one key at 0 ms
+        /// shows the first 20 matches at about 100 ms and appends the rest at about 500 ms; further
+        /// keys inside that window push the full set back to about 500 ms after the last one.
         /// </summary>
         private void txtSearch_TextChanged(object sender, TextChangedEventArgs e)
         {
             if(timer <= 400)
             {
-                this.run1();
+                this.delayBeforeFirstPage();
             }
             if (timer <= 0)
             {
                 timer = 500;
-                this.run2();
+                this.delayBeforeRest();
             }
             else
             {

@@ -900,7 +900,7 @@ namespace DorleVo
         private async void listWord_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             //Delay before showing definition
-            string selectedWord = listWord.SelectedItem?.ToString();
+            string selectedItem = listWord.SelectedItem?.ToString();
 
             if (!(sender as ListBox).IsMouseCaptureWithin)
             {
@@ -911,7 +911,7 @@ namespace DorleVo
             }
 
             //Check if selected word is not change
-            if ((selectedWord == null) || (selectedWord != listWord.SelectedItem?.ToString()))
+            if ((selectedItem == null) || (selectedItem != listWord.SelectedItem?.ToString()))
                 return;
 
             if (listWord.Items.Count > 0)

@@ -63,8 +63,7 @@ namespace DorleVo
             Settings.Default.Save();
             data.word = txtWord.Text;
             data.comment = txtComment.Text;
-            string i = "";
-            i = JsonConvert.SerializeObject(data);
+            string json = JsonConvert.SerializeObject(data);
 
             HttpWebRequest http = (HttpWebRequest)WebRequest.Create(FeedbackInfo.REQUESTURI);
             http.ContentType = "application/json";
@@ -74,7 +73,7 @@ namespace DorleVo
             {
                 using (StreamWriter streamWriter = new StreamWriter(http.GetRequestStream()))
                 {
-                    streamWriter.Write(i);
+                    streamWriter.Write(json);
                     streamWriter.Flush();
                     streamWriter.Close();
                 }

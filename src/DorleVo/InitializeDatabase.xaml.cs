@@ -52,7 +52,7 @@ namespace DorleVo
             }
         }
 
-        private async void run()
+        private async void cancelOnTimeout()
         {
             bool isFail = false;
             await Task.Run(() =>
@@ -94,7 +94,7 @@ namespace DorleVo
                 }
                 try
                 {
-                    run();
+                    cancelOnTimeout();
                 }
                 catch { }
             }

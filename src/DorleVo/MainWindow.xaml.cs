@@ -30,7 +30,7 @@ namespace DorleVo {
             check();
         }
         private async void check() {
-            run();
+            hideSplashAfterDelay();
 
             var versionInfo = await VersionInfo.GetVersionInfo();
 
@@ -44,10 +44,10 @@ namespace DorleVo {
                 navigationFrame.NavigationService.Navigate(new InitializeDatabase(versionInfo, "ការទាញយកទិន្នន័យដែលបានកែប្រែ ឬបន្ថែមថ្មី"));
             }
             else {
-                bool unsuccess = await FileManager.UnzipAsync(Helper.DatabaseInfo.PATH + Helper.DatabaseInfo.FILEZIP, Path.GetTempPath());
+                bool unzipped = await FileManager.UnzipAsync(Helper.DatabaseInfo.PATH + Helper.DatabaseInfo.FILEZIP, Path.GetTempPath());
                 // A false result deletes the unusable archive, starts a new instance of the
                 // application, which then downloads it again, and shuts this one down.
-                if (!unsuccess) {
+                if (!unzipped) {
                     File.Delete(Helper.DatabaseInfo.PATH + Helper.DatabaseInfo.FILEZIP);
                     Process.Start(Application.ResourceAssembly.Location);
                     Application.Current.Shutdown();
@@ -58,7 +58,7 @@ namespace DorleVo {
             navigationFrame.LoadCompleted += NavigationFrame_LoadCompleted;
         }
 
-        private async void run() {
+        private async void hideSplashAfterDelay() {
             await Task.Run(() => {
                 System.Threading.Thread.Sleep(3000);
             });

@@ -29,17 +29,17 @@ namespace DorleVo {
 
                 // Temp names come from the seconds since DateTime.MinValue with the dot removed,
                 // giving distinct names per call.
-                string tmpFile1 = Path.Combine(Path.GetTempPath(), DateTime.Now.Subtract(DateTime.MinValue).TotalSeconds.ToString().Replace(".", "") + "fileData.tmp");
-                string tmpFile2 = Path.Combine(Path.GetTempPath(), DateTime.Now.Subtract(DateTime.MinValue).TotalSeconds.ToString().Replace(".", "") + "file.tmp");
+                string decryptedFile = Path.Combine(Path.GetTempPath(), DateTime.Now.Subtract(DateTime.MinValue).TotalSeconds.ToString().Replace(".", "") + "fileData.tmp");
+                string encryptedFile = Path.Combine(Path.GetTempPath(), DateTime.Now.Subtract(DateTime.MinValue).TotalSeconds.ToString().Replace(".", "") + "file.tmp");
 
                 try {
-                    File.Copy(Path.Combine(Path.GetDirectoryName(path), "file.dat"), tmpFile2);
+                    File.Copy(Path.Combine(Path.GetDirectoryName(path), "file.dat"), encryptedFile);
                 }
                 catch (Exception) { }
 
-                await FileManager.DecryptFileAsync(tmpFile2, tmpFile1, FileManager.getKey(Properties.Settings.Default.serial2));
+                await FileManager.DecryptFileAsync(encryptedFile, decryptedFile, FileManager.getKey(Properties.Settings.Default.serial2));
 
-                using (StreamReader sr = File.OpenText(tmpFile1)) {
+                using (StreamReader sr = File.OpenText(decryptedFile)) {
                     // Decrypted content is expected as "uri;username;password".
                     string[] dataSplit = sr.ReadToEnd().Split(';');
 
@@ -53,8 +53,8 @@ namespace DorleVo {
                     }
                 }
 
-                if (File.Exists(tmpFile1)) { new FileInfo(tmpFile1).Delete(); }
-                if (File.Exists(tmpFile2)) { new FileInfo(tmpFile2).Delete(); }
+                if (File.Exists(decryptedFile)) { new FileInfo(decryptedFile).Delete(); }
+                if (File.Exists(encryptedFile)) { new FileInfo(encryptedFile).Delete(); }
             }
 
             dynamic setting = new System.Dynamic.ExpandoObject();

@@ -147,18 +147,18 @@ namespace DorleVo.Helper
                             while ((data = fsInput.ReadByte()) != -1)
                                 cryptoStream.WriteByte((byte)data);
                         }
-                        string skey1 = "";
+                        string encodedKey = "";
                         foreach (byte b in key)
                         {
                             char c = (char)b;
                             // Each key byte is stored as five times its value followed by ';'. For
                             // example, '6' (54) becomes "270;". getKey depends on this exact
                             // format.
-                            skey1 += (Convert.ToInt32(c) * 5).ToString() + ";";
+                            encodedKey += (Convert.ToInt32(c) * 5).ToString() + ";";
                         }
                         // The key is saved only after the streams have been disposed and the final
                         // block flushed. If encryption fails, the earlier key stays in place.
-                        Properties.Settings.Default.serial1 = skey1;
+                        Properties.Settings.Default.serial1 = encodedKey;
                         Properties.Settings.Default.Save();
                     }
                 }
