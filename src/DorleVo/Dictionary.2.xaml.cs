@@ -125,7 +125,7 @@ namespace DorleVo
                 }
                 sizeIndex = DorleVo.Properties.Settings.Default.fontSizeIndex;
                 // isRecord false keeps the first headword, shown automatically, out of history.
-                show_definition(listWord.Items[0].ToString(), false, (double)sizeIndex);
+                show_definition(listWord.Items[0].ToString(), false, sizeIndex);
                 if(sizeIndex == 0)
                 {
                     btSizeDecrease.IsEnabled = false;
@@ -1239,7 +1239,7 @@ namespace DorleVo
             if (sizeIndex < 9)
             {
                 sizeIndex++;
-                show_definition(showingWord, false, (double)sizeIndex);
+                show_definition(showingWord, false, sizeIndex);
                 if(sizeIndex == 9)
                 {
                     btSizeIncrease.IsEnabled = false;
@@ -1260,7 +1260,7 @@ namespace DorleVo
             if (sizeIndex > 0)
             {
                 sizeIndex--;
-                show_definition(showingWord, false, (double)sizeIndex);
+                show_definition(showingWord, false, sizeIndex);
                 if (sizeIndex == 0)
                 {
                     btSizeDecrease.IsEnabled = false;

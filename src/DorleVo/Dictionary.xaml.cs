@@ -311,8 +311,7 @@ namespace DorleVo
                         string temp = "%";
                         for (int i = 0; i < search.Length; i++)
                         {
-                            char t = search[i];
-                            temp += t.ToString() + "%";
+                            temp += search[i] + "%";
                         }
                         // The branches go from exact match, to prefix, to substring, to
                         // scattered-letter pattern, and then to definition and example text.

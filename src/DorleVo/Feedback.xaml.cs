@@ -78,7 +78,7 @@ namespace DorleVo
                     streamWriter.Close();
                 }
             }
-            catch (Exception t)
+            catch (Exception)
             {
 
             }

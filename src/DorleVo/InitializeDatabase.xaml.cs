@@ -86,7 +86,7 @@ namespace DorleVo
                     {
                         webClient.DownloadFileAsync(new Uri(urlAddress), location);
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         txtStatus.Text = "មានបញ្ហាកើតឡើងខណៈពេលទាញយកទិន្នន័យ";
                         selectOption.Visibility = Visibility.Visible;
@@ -124,8 +124,7 @@ namespace DorleVo
                 txtStatus.Text = "ការទាញយកទិន្នន័យបានដំណើរការដោយជោគជ័យ";
                 if (File.Exists(DatabaseInfo.PATH + DatabaseInfo.FILEZIP))
                 {
-                    FileInfo fileInf = new FileInfo(DatabaseInfo.PATH + DatabaseInfo.FILEZIP);
-                    fileInf.Delete();
+                    new FileInfo(DatabaseInfo.PATH + DatabaseInfo.FILEZIP).Delete();
                 }
                 // encrypt file zip
                 bool encrypt = await FileManager.EncryptFileAsync(DatabaseInfo.PATH + NEWZIP, DatabaseInfo.PATH + DatabaseInfo.FILEZIP);
@@ -139,8 +138,7 @@ namespace DorleVo
 
                 if (File.Exists(DatabaseInfo.PATH + NEWZIP))
                 {
-                    FileInfo fileInf = new FileInfo(DatabaseInfo.PATH + NEWZIP);
-                    fileInf.Delete();
+                    new FileInfo(DatabaseInfo.PATH + NEWZIP).Delete();
                 }
                 
                 bool UnzippedDB = await FileManager.UnzipAsync(DatabaseInfo.PATH + DatabaseInfo.FILEZIP, Path.GetTempPath());
@@ -187,8 +185,7 @@ namespace DorleVo
             string newPath = DatabaseInfo.PATH + NEWZIP;
             if (File.Exists(newPath))
             {
-                FileInfo fileInf = new FileInfo(newPath);
-                fileInf.Delete();
+                new FileInfo(newPath).Delete();
             }
             bool UnzippedDB = await FileManager.UnzipAsync(DatabaseInfo.PATH + DatabaseInfo.FILEZIP, Path.GetTempPath());
             if (!UnzippedDB)

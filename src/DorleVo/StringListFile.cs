@@ -51,8 +51,7 @@ namespace DorleVo {
             try {
                 string myData = "";
                 using (StreamReader sr = File.OpenText(Helper.DatabaseInfo.PATH + fileName)) {
-                    string text = await sr.ReadToEndAsync();
-                    myData = text;
+                    myData = await sr.ReadToEndAsync();
                 }
                 string[] sData = myData?.Split(split);
                 if (sData != null)

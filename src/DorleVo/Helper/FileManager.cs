@@ -32,14 +32,12 @@ namespace DorleVo.Helper
         {
             if (File.Exists(Path.Combine(outputPath, DatabaseInfo.FILENAME)))
             {
-                FileInfo fi = new FileInfo(Path.Combine(outputPath, DatabaseInfo.FILENAME));
-                fi.Delete();
+                new FileInfo(Path.Combine(outputPath, DatabaseInfo.FILENAME)).Delete();
             }
             string newZip = Path.Combine(outputPath, DatabaseInfo.FILEZIP);
             if (File.Exists(newZip))
             {
-                FileInfo fi = new FileInfo(newZip);
-                fi.Delete();
+                new FileInfo(newZip).Delete();
             }
             if (!await DecryptFileAsync(zipFile, newZip,
                 getKey(Properties.Settings.Default.serial1)))
@@ -64,7 +62,7 @@ namespace DorleVo.Helper
                                     // The name uses the milliseconds since year 1 with the decimal
                                     // point removed, so each extraction gets a new file name.
                                     string db3File = DatabaseInfo.PREFILENAME +
-                                        DateTime.Now.Subtract(new DateTime(1, 1, 1)).TotalMilliseconds
+                                        DateTime.Now.Subtract(DateTime.MinValue).TotalMilliseconds
                                         .ToString().Replace(".", "") + ".tmp";
                                     entry.ExtractToFile(Path.Combine(outputPath, db3File));
                                     // Later code now uses the temporary name, and the next call to
@@ -88,8 +86,7 @@ namespace DorleVo.Helper
                     // The decrypted zip is removed whether or not extraction succeeded.
                     if (File.Exists(newZip))
                     {
-                        FileInfo fi = new FileInfo(newZip);
-                        fi.Delete();
+                        new FileInfo(newZip).Delete();
                     }
                 }
                 return returnvalue;
@@ -131,7 +128,7 @@ namespace DorleVo.Helper
                 {
                     using (var rijndaelManaged = new RijndaelManaged())
                     {
-                        string skey = DateTime.Now.Subtract(new DateTime(1, 1, 1)).TotalSeconds.ToString("F4");
+                        string skey = DateTime.Now.Subtract(DateTime.MinValue).TotalSeconds.ToString("F4");
                         var key = System.Text.Encoding.UTF8.GetBytes(skey);
                         // The same UTF-8 text serves as key and IV. CreateEncryptor takes only a
                         // 16, 24 or 32 byte key and a 16 byte IV; the eleven whole digits, the
@@ -150,11 +147,10 @@ namespace DorleVo.Helper
                         string encodedKey = "";
                         foreach (byte b in key)
                         {
-                            char c = (char)b;
                             // Each key byte is stored as five times its value followed by ';'. For
                             // example, '6' (54) becomes "270;". getKey depends on this exact
                             // format.
-                            encodedKey += (Convert.ToInt32(c) * 5).ToString() + ";";
+                            encodedKey += (b * 5).ToString() + ";";
                         }
                         // The key is saved only after the streams have been disposed and the final
                         // block flushed. If encryption fails, the earlier key stays in place.
