@@ -652,30 +652,30 @@ namespace DorleVo
             // Pronunciation is taken from the first row only; an unknown word has none.
             if (lexicalentries.FirstOrDefault()?.pronunciation.Length > 0)
             {
-                Paragraph paragraph2 = new Paragraph();
-                paragraph2.Margin = new Thickness(0);
-                Run run2 = new Run();
-                run2.FontSize = (18 + size);
-                run2.Text = word as string;
-                run2.Foreground = new SolidColorBrush(Color.FromArgb(255, 93, 93, 93));
-                run2.Text = "(" + lexicalentries.FirstOrDefault().pronunciation + ")";
-                paragraph2.Inlines.Add(run2);
-                txtdefinition.Document.Blocks.Add(paragraph2);
+                Paragraph pronunciationParagraph = new Paragraph();
+                pronunciationParagraph.Margin = new Thickness(0);
+                Run pronunciationRun = new Run();
+                pronunciationRun.FontSize = (18 + size);
+                pronunciationRun.Text = word as string;
+                pronunciationRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 93, 93, 93));
+                pronunciationRun.Text = "(" + lexicalentries.FirstOrDefault().pronunciation + ")";
+                pronunciationParagraph.Inlines.Add(pronunciationRun);
+                txtdefinition.Document.Blocks.Add(pronunciationParagraph);
             }
             #endregion
             foreach (var lexical in lexicalentries)
             {
-                #region Loop 1
+                #region Added Part Of Speech
                 if (lexical.partOfSpeech != "")
                 {
-                    Paragraph paragraph1 = new Paragraph();
-                    paragraph1.Margin = new Thickness(0, 15, 0, 5);
-                    Run run1 = new Run();
-                    run1.FontSize = (18 + size);
-                    run1.Foreground = new SolidColorBrush(Color.FromArgb(255, 211, 12, 12));
-                    run1.Text = partOfSpeechConvert(lexical.partOfSpeech);
-                    paragraph1.Inlines.Add(run1);
-                    txtdefinition.Document.Blocks.Add(paragraph1);
+                    Paragraph partOfSpeechParagraph = new Paragraph();
+                    partOfSpeechParagraph.Margin = new Thickness(0, 15, 0, 5);
+                    Run partOfSpeechRun = new Run();
+                    partOfSpeechRun.FontSize = (18 + size);
+                    partOfSpeechRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 211, 12, 12));
+                    partOfSpeechRun.Text = partOfSpeechConvert(lexical.partOfSpeech);
+                    partOfSpeechParagraph.Inlines.Add(partOfSpeechRun);
+                    txtdefinition.Document.Blocks.Add(partOfSpeechParagraph);
                 }
                 #endregion
                 // One query per sense and one per synset run for every lexical entry, so drawing
@@ -686,9 +686,9 @@ namespace DorleVo
                     var synsets = Context.Synset.FromSql("SELECT * FROM synset WHERE id={0}", sense.synsetid);
                     foreach (var synset in synsets)
                     {
-                        #region Loop 2
-                        Paragraph paragraph3 = new Paragraph();
-                        paragraph3.Margin = new Thickness(0, 5, 0, 7);
+                        #region Added Definition
+                        Paragraph definitionParagraph = new Paragraph();
+                        definitionParagraph.Margin = new Thickness(0, 5, 0, 7);
                         #region txtSearch
                         // Highlighting runs only in the search tab, with search text present, a
                         // list item selected that is not itself the search text, and the text
@@ -709,29 +709,29 @@ namespace DorleVo
                                     if (def.ToLower().Contains(txtSearch.Text.ToLower()))
                                     {
                                         int index = def.ToLower().IndexOf(txtSearch.Text.ToLower());
-                                        var run3 = new Run();
+                                        var definitionRun = new Run();
                                         if (index > 0)
                                         {
-                                            run3.FontSize = (18 + size);
-                                            run3.Text = def.Substring(0, index);
-                                            run3.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
-                                            paragraph3.Inlines.Add(run3);
+                                            definitionRun.FontSize = (18 + size);
+                                            definitionRun.Text = def.Substring(0, index);
+                                            definitionRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                                            definitionParagraph.Inlines.Add(definitionRun);
                                         }
-                                        run3 = new Run();
-                                        run3.FontSize = (18 + size);
-                                        run3.Text = def.Substring(index, txtSearch.Text.Length);
-                                        run3.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
-                                        run3.Background = new SolidColorBrush(Color.FromArgb(255, 234, 186, 95));
-                                        paragraph3.Inlines.Add(run3);
+                                        definitionRun = new Run();
+                                        definitionRun.FontSize = (18 + size);
+                                        definitionRun.Text = def.Substring(index, txtSearch.Text.Length);
+                                        definitionRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                                        definitionRun.Background = new SolidColorBrush(Color.FromArgb(255, 234, 186, 95));
+                                        definitionParagraph.Inlines.Add(definitionRun);
                                         def = def.Substring(index + txtSearch.Text.Length);
                                     }
                                     else
                                     {
-                                        var run3 = new Run();
-                                        run3.FontSize = (18 + size);
-                                        run3.Text = def;
-                                        run3.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
-                                        paragraph3.Inlines.Add(run3);
+                                        var definitionRun = new Run();
+                                        definitionRun.FontSize = (18 + size);
+                                        definitionRun.Text = def;
+                                        definitionRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                                        definitionParagraph.Inlines.Add(definitionRun);
                                         def = "";
                                     }
                                 }
@@ -743,11 +743,11 @@ namespace DorleVo
                         }
                         else
                         {
-                            var run4 = new Run();
-                            run4.FontSize = (18 + size);
-                            run4.Text = synset.definition;
-                            run4.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
-                            paragraph3.Inlines.Add(run4);
+                            var definitionRun = new Run();
+                            definitionRun.FontSize = (18 + size);
+                            definitionRun.Text = synset.definition;
+                            definitionRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                            definitionParagraph.Inlines.Add(definitionRun);
                         }
                         #endregion
                         var statements = Context.Statement.FromSql("SELECT * FROM statement WHERE synsetId={0}", synset.id);
@@ -757,7 +757,7 @@ namespace DorleVo
                             {
                                 // Examples follow the definition in the same paragraph, each after
                                 // a line break.
-                                paragraph3.Inlines.Add(new LineBreak());
+                                definitionParagraph.Inlines.Add(new LineBreak());
                                 #region txtSearch
                                 // Same highlighting rule as for definitions, applied to each
                                 // non-empty example in the example colour and size.
@@ -771,29 +771,29 @@ namespace DorleVo
                                             if (def.ToLower().Contains(txtSearch.Text.ToLower()))
                                             {
                                                 int index = def.ToLower().IndexOf(txtSearch.Text.ToLower());
-                                                var run3 = new Run();
+                                                var exampleRun = new Run();
                                                 if (index > 0)
                                                 {
-                                                    run3.FontSize = (15 + size);
-                                                    run3.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
-                                                    run3.Text = def.Substring(0, index);
-                                                    paragraph3.Inlines.Add(run3);
+                                                    exampleRun.FontSize = (15 + size);
+                                                    exampleRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
+                                                    exampleRun.Text = def.Substring(0, index);
+                                                    definitionParagraph.Inlines.Add(exampleRun);
                                                 }
-                                                run3 = new Run();
-                                                run3.FontSize = (15 + size);
-                                                run3.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
-                                                run3.Background = new SolidColorBrush(Color.FromArgb(255, 234, 186, 95));
-                                                run3.Text = def.Substring(index, txtSearch.Text.Length);
-                                                paragraph3.Inlines.Add(run3);
+                                                exampleRun = new Run();
+                                                exampleRun.FontSize = (15 + size);
+                                                exampleRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
+                                                exampleRun.Background = new SolidColorBrush(Color.FromArgb(255, 234, 186, 95));
+                                                exampleRun.Text = def.Substring(index, txtSearch.Text.Length);
+                                                definitionParagraph.Inlines.Add(exampleRun);
                                                 def = def.Substring(index + txtSearch.Text.Length);
                                             }
                                             else
                                             {
-                                                var run3 = new Run();
-                                                run3.FontSize = (15 + size);
-                                                run3.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
-                                                run3.Text = def ;
-                                                paragraph3.Inlines.Add(run3);
+                                                var exampleRun = new Run();
+                                                exampleRun.FontSize = (15 + size);
+                                                exampleRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
+                                                exampleRun.Text = def ;
+                                                definitionParagraph.Inlines.Add(exampleRun);
                                                 def = "";
                                             }
                                         }
@@ -805,16 +805,16 @@ namespace DorleVo
                                 }
                                 else
                                 {
-                                    var run5 = new Run();
-                                    run5.FontSize = (15 + size);
-                                    run5.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
-                                    run5.Text = statement.example;
-                                    paragraph3.Inlines.Add(run5);
+                                    var exampleRun = new Run();
+                                    exampleRun.FontSize = (15 + size);
+                                    exampleRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
+                                    exampleRun.Text = statement.example;
+                                    definitionParagraph.Inlines.Add(exampleRun);
                                 }
                                 #endregion
                             }
                         }
-                        txtdefinition.Document.Blocks.Add(paragraph3);
+                        txtdefinition.Document.Blocks.Add(definitionParagraph);
                         // The option bar (bookmark, report, back) becomes visible once any synset
                         // is drawn; only the not-found path in txtSearch_KeyDown hides it again.
                         option.Visibility = Visibility.Visible;

@@ -489,15 +489,15 @@ namespace DorleVo
                         //Show pronunciation
                         if (definition.FirstOrDefault()?.lexical.pronunciation.Length > 0)
                         {
-                            Paragraph paragraph3 = new Paragraph();
-                            paragraph3.Margin = new Thickness(0);
-                            Run run3 = new Run();
-                            run3.FontSize = 18 + size;
-                            run3.Text = word;
-                            run3.Foreground = new SolidColorBrush(Color.FromArgb(255, 93, 93, 93));
-                            run3.Text = "(" + definition.FirstOrDefault().lexical.pronunciation + ")";
-                            paragraph3.Inlines.Add(run3);
-                            txtdefinition.Document.Blocks.Add(paragraph3);
+                            Paragraph pronunciationParagraph = new Paragraph();
+                            pronunciationParagraph.Margin = new Thickness(0);
+                            Run pronunciationRun = new Run();
+                            pronunciationRun.FontSize = 18 + size;
+                            pronunciationRun.Text = word;
+                            pronunciationRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 93, 93, 93));
+                            pronunciationRun.Text = "(" + definition.FirstOrDefault().lexical.pronunciation + ")";
+                            pronunciationParagraph.Inlines.Add(pronunciationRun);
+                            txtdefinition.Document.Blocks.Add(pronunciationParagraph);
                         }
 
                         // Show definition
@@ -506,14 +506,14 @@ namespace DorleVo
                             //Show Phart of speech
                             if (lexical.partOfSpeech != "")
                             {
-                                Paragraph paragraph0 = new Paragraph();
-                                paragraph0.Margin = new Thickness(0, 15, 0, 5);
-                                Run run0 = new Run();
-                                run0.FontSize = 18 + size;
-                                run0.Foreground = new SolidColorBrush(Color.FromArgb(255, 211, 12, 12));
-                                run0.Text = partOfSpeechConvert(lexical.partOfSpeech);
-                                paragraph0.Inlines.Add(run0);
-                                txtdefinition.Document.Blocks.Add(paragraph0);
+                                Paragraph partOfSpeechParagraph = new Paragraph();
+                                partOfSpeechParagraph.Margin = new Thickness(0, 15, 0, 5);
+                                Run partOfSpeechRun = new Run();
+                                partOfSpeechRun.FontSize = 18 + size;
+                                partOfSpeechRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 211, 12, 12));
+                                partOfSpeechRun.Text = partOfSpeechConvert(lexical.partOfSpeech);
+                                partOfSpeechParagraph.Inlines.Add(partOfSpeechRun);
+                                txtdefinition.Document.Blocks.Add(partOfSpeechParagraph);
                             }
                             // Add Senses of each Part of speech
                             // The rows repeat each sense and synset once per statement, so each is
@@ -525,8 +525,8 @@ namespace DorleVo
                                                                     && def.lexical.id == lexical.id).GroupBy(def => def.synset.id).Select(grp => grp.First()).Select(def => def.synset))
                                 {
                                     //Show defintion
-                                    Paragraph paragraph1 = new Paragraph();
-                                    paragraph1.Margin = new Thickness(0, 5, 0, 7);
+                                    Paragraph definitionParagraph = new Paragraph();
+                                    definitionParagraph.Margin = new Thickness(0, 5, 0, 7);
                                     //Set highlight of keyword in definition
                                     if (listMenu.SelectedIndex == 0 && txtSearch.Text.Length > 0 && listWord.SelectedItem != null && listWord.SelectedItem as string != txtSearch.Text && syn.definition.ToLower().Contains(txtSearch.Text.ToLower()))
                                     {
@@ -550,25 +550,25 @@ namespace DorleVo
                                                         // ToLower keeping the length. If a Substring goes
                                                         // out of range, the catch ends the loop.
                                                         int findIndex = temp.ToLower().IndexOf(txtSearch.Text.ToLower());
-                                                        Run run1 = new Run();
+                                                        Run definitionRun = new Run();
                                                         // No plain run is added when the match starts at
                                                         // index 0, which avoids an empty Run.
                                                         if (findIndex > 0)
                                                         {
 
 
-                                                            run1.FontSize = 18 + size;
-                                                            run1.Text = temp.Substring(0, findIndex);
-                                                            run1.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
-                                                            paragraph1.Inlines.Add(run1);
+                                                            definitionRun.FontSize = 18 + size;
+                                                            definitionRun.Text = temp.Substring(0, findIndex);
+                                                            definitionRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                                                            definitionParagraph.Inlines.Add(definitionRun);
                                                         }
 
-                                                        run1 = new Run();
-                                                        run1.FontSize = 18 + size;
-                                                        run1.Text = temp.Substring(findIndex, txtSearch.Text.Length);
-                                                        run1.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
-                                                        run1.Background = new SolidColorBrush(Color.FromArgb(255, 234, 186, 95));
-                                                        paragraph1.Inlines.Add(run1);
+                                                        definitionRun = new Run();
+                                                        definitionRun.FontSize = 18 + size;
+                                                        definitionRun.Text = temp.Substring(findIndex, txtSearch.Text.Length);
+                                                        definitionRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                                                        definitionRun.Background = new SolidColorBrush(Color.FromArgb(255, 234, 186, 95));
+                                                        definitionParagraph.Inlines.Add(definitionRun);
 
                                                         // Continues after the match. When the match was the
                                                         // last characters, temp becomes empty and the next
@@ -578,11 +578,11 @@ namespace DorleVo
                                                     }
                                                     else
                                                     {
-                                                        Run run1 = new Run();
-                                                        run1.FontSize = 18 + size;
-                                                        run1.Text = temp;
-                                                        run1.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
-                                                        paragraph1.Inlines.Add(run1);
+                                                        Run definitionRun = new Run();
+                                                        definitionRun.FontSize = 18 + size;
+                                                        definitionRun.Text = temp;
+                                                        definitionRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                                                        definitionParagraph.Inlines.Add(definitionRun);
                                                         // Emptying temp makes the next pass break, which
                                                         // ends the loop after the last plain run.
                                                         temp = "";
@@ -601,11 +601,11 @@ namespace DorleVo
                                     }
                                     else
                                     {
-                                        Run run1 = new Run();
-                                        run1.FontSize = 18 + size;
-                                        run1.Text = syn.definition;
-                                        run1.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
-                                        paragraph1.Inlines.Add(run1);
+                                        Run definitionRun = new Run();
+                                        definitionRun.FontSize = 18 + size;
+                                        definitionRun.Text = syn.definition;
+                                        definitionRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                                        definitionParagraph.Inlines.Add(definitionRun);
                                     }
 
                                     //Show statement
@@ -619,7 +619,7 @@ namespace DorleVo
                                             // Each example starts on its own line inside the
                                             // definition's paragraph, so it scrolls and is
                                             // selected together with that definition.
-                                            paragraph1.Inlines.Add(new LineBreak());
+                                            definitionParagraph.Inlines.Add(new LineBreak());
                                             //Set highlight of keyword in example
                                             if (listMenu.SelectedIndex == 0 && txtSearch.Text.Length > 0 && listWord.SelectedItem != null && listWord.SelectedItem as string != txtSearch.Text && statement.example.ToLower().Contains(txtSearch.Text.ToLower()))
                                             {
@@ -636,35 +636,35 @@ namespace DorleVo
                                                             if (temp.ToLower().Contains(txtSearch.Text.ToLower()))
                                                             {
                                                                 int findIndex = temp.ToLower().IndexOf(txtSearch.Text.ToLower());
-                                                                Run run1 = new Run();
+                                                                Run exampleRun = new Run();
 
 
                                                                 if (findIndex > 0)
                                                                 {
 
-                                                                    run1.FontSize = 15 + size;
-                                                                    run1.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
-                                                                    run1.Text = temp.Substring(0, findIndex);
-                                                                    paragraph1.Inlines.Add(run1);
+                                                                    exampleRun.FontSize = 15 + size;
+                                                                    exampleRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
+                                                                    exampleRun.Text = temp.Substring(0, findIndex);
+                                                                    definitionParagraph.Inlines.Add(exampleRun);
                                                                 }
 
-                                                                run1 = new Run();
-                                                                run1.FontSize = 15 + size;
-                                                                run1.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
-                                                                run1.Background = new SolidColorBrush(Color.FromArgb(255, 234, 186, 95));
-                                                                run1.Text = temp.Substring(findIndex, txtSearch.Text.Length);
-                                                                paragraph1.Inlines.Add(run1);
+                                                                exampleRun = new Run();
+                                                                exampleRun.FontSize = 15 + size;
+                                                                exampleRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
+                                                                exampleRun.Background = new SolidColorBrush(Color.FromArgb(255, 234, 186, 95));
+                                                                exampleRun.Text = temp.Substring(findIndex, txtSearch.Text.Length);
+                                                                definitionParagraph.Inlines.Add(exampleRun);
 
                                                                 temp = temp.Substring(findIndex + txtSearch.Text.Length);
 
                                                             }
                                                             else
                                                             {
-                                                                Run run1 = new Run();
-                                                                run1.FontSize = 15 + size;
-                                                                run1.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
-                                                                run1.Text = temp;
-                                                                paragraph1.Inlines.Add(run1);
+                                                                Run exampleRun = new Run();
+                                                                exampleRun.FontSize = 15 + size;
+                                                                exampleRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
+                                                                exampleRun.Text = temp;
+                                                                definitionParagraph.Inlines.Add(exampleRun);
                                                                 temp = "";
                                                             }
                                                         }
@@ -681,17 +681,17 @@ namespace DorleVo
                                             }
                                             else
                                             {
-                                                Run run1 = new Run();
-                                                run1.FontSize = 15 + size;
-                                                run1.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
-                                                run1.Text = statement.example;
-                                                paragraph1.Inlines.Add(run1);
+                                                Run exampleRun = new Run();
+                                                exampleRun.FontSize = 15 + size;
+                                                exampleRun.Foreground = new SolidColorBrush(Color.FromArgb(255, 5, 58, 192));
+                                                exampleRun.Text = statement.example;
+                                                definitionParagraph.Inlines.Add(exampleRun);
                                             }
                                         }
 
                                     }
 
-                                    txtdefinition.Document.Blocks.Add(paragraph1);
+                                    txtdefinition.Document.Blocks.Add(definitionParagraph);
                                     // The bookmark, report and back bar reappears only when at
                                     // least one definition is rendered. The not-found path in
                                     // txtSearch_KeyDown hides it.
@@ -967,16 +967,16 @@ namespace DorleVo
                             listWord.UpdateLayout();
                             txtdefinition.Document.Blocks.Clear();
                             showingWord = "";
-                            Paragraph paragraph3 = new Paragraph();
-                            paragraph3.Margin = new Thickness(0, 5, 0, 5);
-                            paragraph3.TextAlignment = TextAlignment.Center;
-                            Run run3 = new Run();
-                            run3.FontSize = 18;
-                            run3.Text = "\nកម្មវិធីពុំអាចស្វែងរកឃើញនូវពាក្យនេះទេ";
-                            run3.Foreground = new SolidColorBrush(Colors.Gray);
-                            paragraph3.Inlines.Add(run3);
-                            paragraph3.Inlines.Add(new LineBreak());
-                            txtdefinition.Document.Blocks.Add(paragraph3);
+                            Paragraph messageParagraph = new Paragraph();
+                            messageParagraph.Margin = new Thickness(0, 5, 0, 5);
+                            messageParagraph.TextAlignment = TextAlignment.Center;
+                            Run messageRun = new Run();
+                            messageRun.FontSize = 18;
+                            messageRun.Text = "\nកម្មវិធីពុំអាចស្វែងរកឃើញនូវពាក្យនេះទេ";
+                            messageRun.Foreground = new SolidColorBrush(Colors.Gray);
+                            messageParagraph.Inlines.Add(messageRun);
+                            messageParagraph.Inlines.Add(new LineBreak());
+                            txtdefinition.Document.Blocks.Add(messageParagraph);
                             txtdefinition.Focusable = false;
                             txtdefinition.Cursor = Cursors.Arrow;
                             option.Visibility = Visibility.Collapsed;
@@ -1030,9 +1030,9 @@ namespace DorleVo
                 //Update total word
                 if (!txtTotal.Text.Contains("៖ "))
                 {
-                    Run run0 = new Run();
-                    run0.Text = "៖ " + toKhmerNumber(Lexicalentries.Count) + " ពាក្យ";
-                    txtTotal.Inlines.Add(run0);
+                    Run totalRun = new Run();
+                    totalRun.Text = "៖ " + toKhmerNumber(Lexicalentries.Count) + " ពាក្យ";
+                    txtTotal.Inlines.Add(totalRun);
                 }
 
 
